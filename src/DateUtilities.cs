@@ -17,7 +17,7 @@ namespace VideoDownloader
 		{
 			int start = (int)from.DayOfWeek;
 			int target = (int)dayOfWeek;
-			if (target <= start)
+			if (target < start)
 				target += 7;
 			return from.AddDays(target - start);
 		}

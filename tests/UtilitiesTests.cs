@@ -15,9 +15,9 @@ public class UtilitiesTests
 	}
 
 	[Fact]
-	public void NextSundayIsTheComingSundayAndAWeekLaterFromASunday()
+	public void NextSundayIsTheComingSundayOrTheGivenSunday()
 	{
 		Assert.Equal(new DateTime(2024, 12, 1), new DateTime(2024, 11, 27).Next(DayOfWeek.Sunday));
-		Assert.Equal(new DateTime(2024, 12, 8), new DateTime(2024, 12, 1).Next(DayOfWeek.Sunday));
+		Assert.Equal(new DateTime(2024, 12, 1), new DateTime(2024, 12, 1).Next(DayOfWeek.Sunday));
 	}
 }
