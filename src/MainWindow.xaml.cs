@@ -72,6 +72,12 @@ public partial class MainWindow {
   }
 
   private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) {
+    (sender as WebClient)?.Dispose();
+    if (e.Error != null || e.Cancelled) {
+      File.Delete(_toolPath);
+      AddLogLine($"Fout bij downloaden van {CommandLineDownloadToolName}. Controleer de internetverbinding en start dit programma opnieuw.", true);
+      return;
+    }
     DisplayAppInfoAndEnableControls();
   }
 

@@ -167,6 +167,10 @@ public partial class VideoDownloaderWindow : Window
 			return;
 		}
 
+		if (e.Error != null || e.Cancelled)
+		{
+			File.Delete(dependencyTool.DownloadPath);
+		}
 		dependencyTool.State = dependencyTool.DownloadProgressPercentage == 100 && File.Exists(dependencyTool.DownloadPath) && new FileInfo(dependencyTool.DownloadPath).Length >= 10
 			? DependencyToolState.Available : DependencyToolState.NotAvailable;
 		if (dependencyTool.State == DependencyToolState.Available && dependencyTool.DownloadPath != dependencyTool.ExePath)
@@ -181,6 +185,7 @@ public partial class VideoDownloaderWindow : Window
 
 		if (_dependencyTools.All(d => d.State != DependencyToolState.DownloadNeeded))
 		{
+			(sender as WebClient)?.Dispose();
 			displayAppInfoAndEnableControls();
 		}
 	}
