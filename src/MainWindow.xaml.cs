@@ -191,14 +191,18 @@ public partial class MainWindow {
         LogTextBlock.Inlines.Add(text + Environment.NewLine);
         LogScrollViewer.ScrollToEnd();
         WpfUtilities.Refresh(LogTextBlock);
+        _lastLogLineContainsPercentage = text.Contains("% of");
       });
-      _lastLogLineContainsPercentage = text.Contains("% of");
     }
   }
 
   private bool _lastLogLineContainsPercentage;
 
   private void ProcessExited(object sender, EventArgs e) {
+    if (sender is Process process) {
+      process.WaitForExit(); // Let the redirected output finish before disposing.
+      process.Dispose();
+    }
     Dispatcher.Invoke(() => {
       SetControlsIsEnabled(true);
       var hyperlink = new Hyperlink();

@@ -455,6 +455,11 @@ public partial class VideoDownloaderWindow : Window
 
 	private void processExited(object sender, EventArgs e)
 	{
+		if (sender is Process process)
+		{
+			process.WaitForExit(); // Let the redirected output finish before disposing.
+			process.Dispose();
+		}
 		Dispatcher.Invoke(new Action(() =>
 		{
 			_options.IsEnabled = true;
