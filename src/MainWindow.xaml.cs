@@ -43,7 +43,7 @@ public partial class MainWindow {
     }
 
     if ((UserIsDeSylavioLaptop || UserIsIxsavik) && Directory.Exists(downloadFolder)) {
-      var sunday = DateUtilities.Next(DateTime.Today, DayOfWeek.Sunday);
+      var sunday = DateTime.Today.Next(DayOfWeek.Sunday);
       downloadFolder += $"\\{sunday:yyyy-MM-dd}";
     }
 
@@ -143,8 +143,8 @@ public partial class MainWindow {
       EnableRaisingEvents = true
     };
 
-    process.OutputDataReceived += (_, e1) => AddLogLine(e1);
-    process.ErrorDataReceived += (_, e1) => AddLogLine(e1);
+    process.OutputDataReceived += (_, e) => AddLogLine(e);
+    process.ErrorDataReceived += (_, e) => AddLogLine(e);
     process.Exited += ProcessExited;
     process.Start();
     process.BeginOutputReadLine();
@@ -190,7 +190,7 @@ public partial class MainWindow {
           LogTextBlock.Inlines.Remove(LogTextBlock.Inlines.LastInline);
         LogTextBlock.Inlines.Add(text + Environment.NewLine);
         LogScrollViewer.ScrollToEnd();
-        WpfUtilities.Refresh(LogTextBlock);
+        LogTextBlock.Refresh();
         _lastLogLineContainsPercentage = text.Contains("% of");
       });
     }
@@ -215,12 +215,12 @@ public partial class MainWindow {
 
   private void SelectDownloadFolderButton_Click(object sender, RoutedEventArgs e) {
     SetControlsIsEnabled(false);
-    var folderBrowserDialog = new OpenFolderDialog {
+    var folderDialog = new OpenFolderDialog {
       Title = "Select a folder"
     };
 
-    if (folderBrowserDialog.ShowDialog() == true)
-      DownloadFolderTextBox.Text = folderBrowserDialog.FolderName;
+    if (folderDialog.ShowDialog() == true)
+      DownloadFolderTextBox.Text = folderDialog.FolderName;
     SetControlsIsEnabled(true);
   }
 
