@@ -123,11 +123,9 @@ public partial class MainWindow {
     AddLogLine(audioOnly ? "Audio downloaden..." : "Video downloaden...", true);
     Directory.CreateDirectory(DownloadFolderTextBox.Text);
     var audioOnlyParameter = audioOnly ? "-f 140 " : string.Empty;
-    var arguments = $"-U {audioOnlyParameter}-o \"{downloadFolder}\\%(title)s.%(ext)s\"" +
-                    " " + videoUrl;
+    var arguments = $"-U {audioOnlyParameter}-o \"{downloadFolder}\\%(title)s.%(ext)s\" {videoUrl}";
     if (!string.IsNullOrEmpty(currentVideoPassword))
       arguments += " --video-password " + QuoteArgument(currentVideoPassword);
-
 
     var process = new Process {
       StartInfo = {
