@@ -146,7 +146,7 @@ public partial class VideoDownloaderWindow : Window
 
 		dependencyTool.DownloadProgressPercentage = e.ProgressPercentage;
 		ProgressBar.Value = dependencyTool.DownloadProgressPercentage;
-		Dispatcher.Invoke(new Action(() =>
+		Dispatcher.Invoke(() =>
 		{
 			LogTextBlock.Inlines.Clear();
 			LogTextBlock.Inlines.Add($"Video downloader version {CurrentVersion}{Environment.NewLine}");
@@ -157,7 +157,7 @@ public partial class VideoDownloaderWindow : Window
 				LogTextBlock.Inlines.Add($"- {d.DisplayName}: {downloadProgress}{Environment.NewLine}");
 			}
 			LogTextBlock.Refresh();
-		}));
+		});
 	}
 
 	private void webClientDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -251,7 +251,7 @@ public partial class VideoDownloaderWindow : Window
 		if (!UserIsLanveTroLaptop)
 		{
 			Hyperlink hyperlink = new Hyperlink { NavigateUri = new Uri(@"https://tools.example/software/videodownloader.htm") };
-			hyperlink.RequestNavigate += (object _, RequestNavigateEventArgs e) =>
+			hyperlink.RequestNavigate += (_, e) =>
 			{
 				Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
 				e.Handled = true;
@@ -302,8 +302,8 @@ public partial class VideoDownloaderWindow : Window
 			StartInfo = { FileName = _ytdlpExePath, Arguments = args, UseShellExecute = false, WindowStyle = ProcessWindowStyle.Hidden, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, CreateNoWindow = true },
 			EnableRaisingEvents = true
 		};
-		process.OutputDataReceived += (object _, DataReceivedEventArgs dataReceivedEventArgs) => addLogLine(dataReceivedEventArgs);
-		process.ErrorDataReceived += (object _, DataReceivedEventArgs dataReceivedEventArgs) => addLogLine(dataReceivedEventArgs);
+		process.OutputDataReceived += (_, e) => addLogLine(e);
+		process.ErrorDataReceived += (_, e) => addLogLine(e);
 		process.Exited += processExited;
 		process.Start();
 		process.BeginOutputReadLine();
@@ -376,13 +376,13 @@ public partial class VideoDownloaderWindow : Window
 		{
 			if (text.Contains("This video is protected by a password") || text.Contains("Wrong password"))
 			{
-				Dispatcher.Invoke(new Action(() =>
+				Dispatcher.Invoke(() =>
 				{
 					if (_options.OptionsVisibility != Visibility.Visible)
 					{
 						optionsButtonOnClick(null, null);
 					}
-				}));
+				});
 			}
 		}
 	}
@@ -410,7 +410,7 @@ public partial class VideoDownloaderWindow : Window
 
 			if (clear)
 			{
-				Dispatcher.Invoke(new Action(() => { LogTextBlock.Inlines.Clear(); }));
+				Dispatcher.Invoke(() => { LogTextBlock.Inlines.Clear(); });
 			}
 
 			if (string.IsNullOrEmpty(text) || text.StartsWith("Latest version: stable") || text.StartsWith("yt-dlp is up to date") || text.StartsWith("Deleting original file") || text.Contains("Only some players support this container.") || text.Contains("Not remuxing media file") || text.Contains("Not converting audio"))
@@ -430,7 +430,7 @@ public partial class VideoDownloaderWindow : Window
 				.Replace("[VideoRemuxer] ", string.Empty, StringComparison.OrdinalIgnoreCase)
 				.Replace("[WinError 32] ", string.Empty, StringComparison.OrdinalIgnoreCase)
 				.Replace("[ExtractAudio] ", string.Empty, StringComparison.OrdinalIgnoreCase);
-			Dispatcher.Invoke(new Action(() =>
+			Dispatcher.Invoke(() =>
 			{
 				if (_doNotKeepLastLogLine)
 				{
@@ -446,7 +446,7 @@ public partial class VideoDownloaderWindow : Window
 					ProgressBar.Value = percentage;
 					ProgressBar.Visibility = percentage > 0 ? Visibility.Visible : Visibility.Hidden;
 				}
-			}));
+			});
 
 			// Determine if next line must remove the last log line
 			_doNotKeepLastLogLine = text.Contains("% of") || text.Contains("Downloading ") || text.Contains("No internet connection.");
@@ -460,7 +460,7 @@ public partial class VideoDownloaderWindow : Window
 			process.WaitForExit(); // Let the redirected output finish before disposing.
 			process.Dispose();
 		}
-		Dispatcher.Invoke(new Action(() =>
+		Dispatcher.Invoke(() =>
 		{
 			_options.IsEnabled = true;
 			ProgressBar.Visibility = Visibility.Hidden;
@@ -470,7 +470,7 @@ public partial class VideoDownloaderWindow : Window
 			hyperlink.Inlines.Add(new Run() { Text = "Open folder" });
 			LogTextBlock.Inlines.Add(hyperlink);
 			LogTextBlock.Inlines.Add(Environment.NewLine);
-		}));
+		});
 	}
 
 	private void pasteVideoUrlButtonOnClick(object sender, RoutedEventArgs e)
@@ -493,8 +493,7 @@ public partial class VideoDownloaderWindow : Window
 	{
 		MinHeight = 0;
 		bool show = _options.OptionsVisibility == Visibility.Collapsed;
-		var height = Height;
-		Height = show ? height + 128 : height - 128;
+		Height = show ? Height + 128 : Height - 128;
 		_options.OptionsVisibility = show ? Visibility.Visible : Visibility.Collapsed;
 		MinHeight = show ? 378 : 250;
 	}
